@@ -889,9 +889,9 @@ namespace Export2SQL
 					if (_ds.Tables["dbtables"] !=  null)
 						_ds.Tables["dbtables"].Clear();
 					tableCommand.Fill(_ds, "dbtables");
-					comboTable.DataSource = _ds.Tables["dbtables"];
 					comboTable.DisplayMember = "name";
 					comboTable.ValueMember = "name";
+					comboTable.DataSource = _ds.Tables["dbtables"];
 				}
 
 			}
