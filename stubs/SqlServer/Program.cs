@@ -2,9 +2,11 @@
 // that hands the SQL work to SQLite (Microsoft.Data.Sqlite). It answers what Export2SQL sends through
 // Mono's System.Data.SqlClient, no more. Each NAME.sql script of the data folder is run at start into
 // a database NAME; every database holds the catalog sysdatabases, sysobjects and syscolumns.
+// It also answers the SQL Server Browser on UDP port 1434 with its one instance.
 // Start: dotnet SqlServer.dll DATAFOLDER --user NAME --password PASS
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServer
@@ -31,6 +33,7 @@ namespace SqlServer
 			}
 
 			Catalog catalog = new Catalog(args[0]);
+			new Thread(Browser) { IsBackground = true }.Start();
 			TcpListener listener = new TcpListener(IPAddress.IPv6Any, Port);
 			listener.Server.DualMode = true;
 			listener.Start();
@@ -39,6 +42,29 @@ namespace SqlServer
 			{
 				TcpClient client = listener.AcceptTcpClient();
 				new Thread(() => new TdsSession(client, catalog, user, password).Run()) { IsBackground = true }.Start();
+			}
+		}
+
+		/// <summary>
+		/// SQL Server Browser (MC-SQLR) on UDP port 1434: a request 0x02 or 0x03 gets this server's instance
+		/// </summary>
+		private static void Browser()
+		{
+			UdpClient udp = new UdpClient(AddressFamily.InterNetworkV6);
+			udp.Client.DualMode = true;
+			udp.Client.Bind(new IPEndPoint(IPAddress.IPv6Any, 1434));
+			byte[] text = Encoding.ASCII.GetBytes("ServerName;" + Environment.MachineName + ";InstanceName;MSSQLSERVER;IsClustered;No;Version;11.0.3000.0;tcp;" + Port + ";;");
+			byte[] reply = new byte[text.Length + 3];
+			reply[0] = 0x05;
+			reply[1] = (byte)text.Length;
+			reply[2] = (byte)(text.Length >> 8);
+			text.CopyTo(reply, 3);
+			while (true)
+			{
+				IPEndPoint client = null;
+				byte[] request = udp.Receive(ref client);
+				if (request.Length > 0 && (request[0] == 0x02 || request[0] == 0x03))
+					udp.Send(reply, reply.Length, client);
 			}
 		}
 	}

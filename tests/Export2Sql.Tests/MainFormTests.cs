@@ -35,14 +35,16 @@ namespace Export2SQL.Tests
 	}
 
 	/// <summary>
-	/// The jobs, through MainForm as the program runs them
+	/// The jobs, through MainForm as the program runs them; the server list asks this machine only
 	/// </summary>
+	[Collection("SqlServer")]
 	public class MainFormTests : IClassFixture<SqlServerFixture>, IDisposable
 	{
 		private readonly MainForm _form = new MainForm();
 
 		public MainFormTests()
 		{
+			Environment.SetEnvironmentVariable("SQLLOCATOR_ADDRESS", "127.0.0.1");
 			_form.Show();
 			Get<RadioButton>("radioSQL").Checked = true;
 			Get<TextBox>("textUsername").Text = SqlServerFixture.User;
@@ -90,6 +92,19 @@ namespace Export2SQL.Tests
 		{
 			Get<TabControl>("tabControl").SelectedIndex = 2;
 			return Get<TextBox>("textResult").Lines;
+		}
+
+		[Fact]
+		public void ServerListHoldsTheServersThatAnswer()
+		{
+			Get<RadioButton>("radioRemote").Checked = true;
+			ComboBox servers = Get<ComboBox>("comboSQLServer");
+			Call("comboSQLServer_DropDown", null, EventArgs.Empty);
+			Assert.Equal(new string[] { Environment.MachineName }, Items(servers));
+
+			servers.SelectedIndex = 0;
+			object[] args = { "" };
+			Assert.True((bool)Call("TestConn", args));
 		}
 
 		[Fact]
@@ -211,6 +226,26 @@ namespace Export2SQL.Tests
 			Assert.Equal(Get<TextBox>("textResult").Text, File.ReadAllText(file, Encoding.Default));
 			Assert.Contains("VALUES (N'B-2', NULL, NULL, NULL)", File.ReadAllText(file));
 			File.Delete(file);
+		}
+	}
+
+	/// <summary>
+	/// The server list when no SQL Server answers: runs apart from the stand-in, in its collection
+	/// </summary>
+	[Collection("SqlServer")]
+	public class NoServerTests
+	{
+		[Fact]
+		public void ServerListSaysWhenNoServerAnswers()
+		{
+			Environment.SetEnvironmentVariable("SQLLOCATOR_ADDRESS", "127.0.0.1");
+			MainForm form = new MainForm();
+			form.Show();
+			BindingFlags member = BindingFlags.NonPublic | BindingFlags.Instance;
+			((RadioButton)typeof(MainForm).GetField("radioRemote", member).GetValue(form)).Checked = true;
+			typeof(MainForm).GetMethod("comboSQLServer_DropDown", member).Invoke(form, new object[] { null, EventArgs.Empty });
+			Assert.Equal("No SQL-Servers found in the Network.", ((StatusBarPanel)typeof(MainForm).GetField("statusBarPanel1", member).GetValue(form)).Text);
+			form.Dispose();
 		}
 	}
 }
