@@ -356,12 +356,12 @@ namespace SqlServer
 		{
 			List<object[]> rows = new List<object[]>();
 			string[] declared = new string[reader.FieldCount];
-			DataTable schema = reader.GetSchemaTable();
+			DataTable schema = null;
 			for (int i = 0; i < declared.Length; i++)
 			{
 				declared[i] = reader.GetDataTypeName(i);
 				// the reader drops a decimal's (precision, scale): the table's column has it
-				if (Regex.IsMatch(declared[i], "DEC|NUMERIC", RegexOptions.IgnoreCase) && schema.Rows[i]["BaseTableName"] is string table)
+				if (Regex.IsMatch(declared[i], "DEC|NUMERIC", RegexOptions.IgnoreCase) && (schema ??= reader.GetSchemaTable()).Rows[i]["BaseTableName"] is string table)
 				{
 					SqliteCommand column = new SqliteCommand("SELECT type FROM pragma_table_info(@table) WHERE name = @column", connection);
 					column.Parameters.AddWithValue("@table", table);
