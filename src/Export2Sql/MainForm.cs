@@ -747,7 +747,9 @@ namespace Export2SQL
 				{
 					// get Tablename form SQL-Query
 					string query = textSqlQuery.Text;
-					int startTableName = query.IndexOf("FROM ", 0) + 5;
+					int startTableName = query.IndexOf("FROM ", 0, StringComparison.OrdinalIgnoreCase) + 5;
+					if (startTableName < 5)
+						return comboTable.Text;
 					int length = query.IndexOf(" ", startTableName) - startTableName;
 					if (length >= 0)
 						return query.Substring(startTableName, length);

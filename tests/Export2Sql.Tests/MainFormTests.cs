@@ -90,6 +90,7 @@ namespace Export2SQL.Tests
 
 		private string[] Export()
 		{
+			Get<TabControl>("tabControl").SelectedIndex = 1;
 			Get<TabControl>("tabControl").SelectedIndex = 2;
 			return Get<TextBox>("textResult").Lines;
 		}
@@ -177,6 +178,13 @@ namespace Export2SQL.Tests
 			Get<RadioButton>("radioSqlQuery").Checked = true;
 			Get<TextBox>("textSqlQuery").Text = "SELECT Name FROM Customers WHERE City IS NULL";
 			Assert.Equal(new string[] { "INSERT INTO Customers ([Name]) VALUES (N'Meier')" }, Export());
+
+			// the FROM in lower case, identity columns left out; no FROM: the table picked
+			Get<CheckBox>("checkExcludeIds").Checked = true;
+			Get<TextBox>("textSqlQuery").Text = "select * from Customers where CustomerID = 2";
+			Assert.Equal(new string[] { "INSERT INTO Customers ([Name], [City], [Since], [Active]) VALUES (N'Meier', NULL, NULL, 0)" }, Export());
+			Get<TextBox>("textSqlQuery").Text = "SELECT 'Huber' AS Name";
+			Assert.Equal(new string[] { "INSERT INTO Customers ([Name]) VALUES (N'Huber')" }, Export());
 		}
 
 		[Fact]
