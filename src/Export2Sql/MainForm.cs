@@ -20,7 +20,7 @@ namespace Export2SQL
 		private System.Windows.Forms.TextBox textUsername;
 		private System.Windows.Forms.TextBox textPassword;
 		private System.Windows.Forms.Label labelUsername;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label labelPassword;
 		private System.Windows.Forms.Button buttonTestConn;
 		private System.Windows.Forms.Label labelServerName;
 		private System.Windows.Forms.Panel panel;
@@ -55,7 +55,7 @@ namespace Export2SQL
 		private System.Windows.Forms.Label labelTable;
 		private System.Windows.Forms.ComboBox comboTable;
 		private System.Windows.Forms.Label labelDB;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label labelSourceInfo;
 		private System.ComponentModel.Container components = null;
 
 		public MainForm()
@@ -96,10 +96,10 @@ namespace Export2SQL
 		{
 			this.tabControl = new System.Windows.Forms.TabControl();
 			this.tabConnection = new System.Windows.Forms.TabPage();
-			this.label1 = new System.Windows.Forms.Label();
+			this.labelSourceInfo = new System.Windows.Forms.Label();
 			this.buttonTestConn = new System.Windows.Forms.Button();
 			this.groupAuthentication = new System.Windows.Forms.GroupBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.labelPassword = new System.Windows.Forms.Label();
 			this.labelUsername = new System.Windows.Forms.Label();
 			this.textPassword = new System.Windows.Forms.TextBox();
 			this.textUsername = new System.Windows.Forms.TextBox();
@@ -171,7 +171,7 @@ namespace Export2SQL
 			// tabConnection
 			// 
 			this.tabConnection.Controls.AddRange(new System.Windows.Forms.Control[] {
-																						this.label1,
+																						this.labelSourceInfo,
 																						this.buttonTestConn,
 																						this.groupAuthentication,
 																						this.groupConnType});
@@ -181,15 +181,15 @@ namespace Export2SQL
 			this.tabConnection.TabIndex = 0;
 			this.tabConnection.Text = "SQL Connection";
 			// 
-			// label1
+			// labelSourceInfo
 			// 
-			this.label1.Dock = System.Windows.Forms.DockStyle.Bottom;
-			this.label1.Location = new System.Drawing.Point(0, 339);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(848, 32);
-			this.label1.TabIndex = 3;
-			this.label1.Text = "this tool is opensource. source and updates:  ftp://ftp.cyvazo.example";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+			this.labelSourceInfo.Dock = System.Windows.Forms.DockStyle.Bottom;
+			this.labelSourceInfo.Location = new System.Drawing.Point(0, 339);
+			this.labelSourceInfo.Name = "labelSourceInfo";
+			this.labelSourceInfo.Size = new System.Drawing.Size(848, 32);
+			this.labelSourceInfo.TabIndex = 3;
+			this.labelSourceInfo.Text = "this tool is opensource. source and updates:  ftp://ftp.cyvazo.example";
+			this.labelSourceInfo.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 
 			// buttonTestConn
 			// 
@@ -203,7 +203,7 @@ namespace Export2SQL
 			// groupAuthentication
 			// 
 			this.groupAuthentication.Controls.AddRange(new System.Windows.Forms.Control[] {
-																							   this.label2,
+																							   this.labelPassword,
 																							   this.labelUsername,
 																							   this.textPassword,
 																							   this.textUsername,
@@ -216,14 +216,14 @@ namespace Export2SQL
 			this.groupAuthentication.TabStop = false;
 			this.groupAuthentication.Text = "Authentication";
 			// 
-			// label2
+			// labelPassword
 			// 
-			this.label2.Location = new System.Drawing.Point(104, 88);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(72, 20);
-			this.label2.TabIndex = 4;
-			this.label2.Text = "Password";
-			this.label2.TextAlign = System.Drawing.ContentAlignment.TopRight;
+			this.labelPassword.Location = new System.Drawing.Point(104, 88);
+			this.labelPassword.Name = "labelPassword";
+			this.labelPassword.Size = new System.Drawing.Size(72, 20);
+			this.labelPassword.TabIndex = 4;
+			this.labelPassword.Text = "Password";
+			this.labelPassword.TextAlign = System.Drawing.ContentAlignment.TopRight;
 			// 
 			// labelUsername
 			// 
